@@ -47,6 +47,22 @@ public class PackerTests
         return dir;
     }
 
+    static void SiotZip(string dir, string name, string extraEntry)
+    {
+        using var zip = ZipFile.Open(Path.Combine(dir, "device.zip"), ZipArchiveMode.Create);
+        var files = new Dictionary<string, string>
+        {
+            ["X_Plugin_Info.json"] = $$"""{"pluginName":"{{name}}","pluginVersion":"2.1","pluginType":"energy"}""",
+            [name + ".json"] = "{}",
+            [extraEntry] = "driver",
+        };
+        foreach (var file in files)
+        {
+            using var writer = new StreamWriter(zip.CreateEntry(file.Key).Open());
+            writer.Write(file.Value);
+        }
+    }
+
     static SiotProfile ReadProfile(string json) => JsonSerializer.Deserialize<SiotProfile>(json)!;
 
     [Fact]
@@ -101,20 +117,7 @@ public class PackerTests
     public void SiotPack_UnpacksTheZipIntoAPluginThenPutsTheFolderBack()
     {
         var dir = PluginFolders("A");
-        using (var zip = ZipFile.Open(Path.Combine(dir, "device.zip"), ZipArchiveMode.Create))
-        {
-            var files = new Dictionary<string, string>
-            {
-                ["X_Plugin_Info.json"] = """{"pluginName":"Meter","pluginVersion":"2.1","pluginType":"energy"}""",
-                ["Meter.json"] = "{}",
-                ["lib/driver.dll"] = "driver",
-            };
-            foreach (var file in files)
-            {
-                using var writer = new StreamWriter(zip.CreateEntry(file.Key).Open());
-                writer.Write(file.Value);
-            }
-        }
+        SiotZip(dir, "Meter", "lib/driver.dll");
         RunPacker(dir, "y --siot\n\n");
         var profilePath = Path.Combine(dir, "hotplugsprofile.json");
         var profileBefore = File.ReadAllText(profilePath);
@@ -134,5 +137,36 @@ public class PackerTests
         Assert.Equal(("2.1", "energy"), (meter.Version, meter.Category));
         Assert.Equal(profileBefore, File.ReadAllText(profilePath));
         Assert.False(Directory.Exists(Path.Combine(dir, "Meter")), output);
+    }
+
+    [Fact]
+    public void SiotPack_WritesNothingOutsideTheFolderAndPutsItBackWhenThePackFails()
+    {
+        // A package named "..", an entry that climbs out of the plugin, and a build that fails on a missing folder.
+        foreach (var (name, entry, dropFolder) in new[] { ("..", "lib/driver.dll", false), ("Meter", "../../../../escape.txt", false), ("Meter", "lib/driver.dll", true) })
+        {
+            var outer = NewFolder();
+            var dir = Path.Combine(outer, "work");
+            Directory.CreateDirectory(Path.Combine(dir, "A"));
+            File.WriteAllText(Path.Combine(dir, "A", "A.txt"), "A");
+            SiotZip(dir, name, entry);
+            RunPacker(dir, "y --siot\n\n");
+            var profilePath = Path.Combine(dir, "hotplugsprofile.json");
+            var profileBefore = File.ReadAllText(profilePath);
+            if (dropFolder)
+            {
+                Directory.Delete(Path.Combine(dir, "A"), true);
+            }
+
+            var output = RunPacker(dir, "\n");
+
+            Assert.Contains("打包失败", output);
+            Assert.Equal(new[] { "work" }, Directory.GetFileSystemEntries(outer).Select(Path.GetFileName));
+            Assert.Equal(profileBefore, File.ReadAllText(profilePath));
+            if (dropFolder)
+            {
+                Assert.False(Directory.Exists(Path.Combine(dir, "Meter")), output);
+            }
+        }
     }
 }

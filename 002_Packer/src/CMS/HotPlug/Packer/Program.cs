@@ -51,13 +51,18 @@ class Program
             });
             var normalizerInfo = await normalizer.NormalizeAsync();
 
-            var package = await packageBuilder.BuildAsync();
-            var file = new PackagePacker(package);
-            Console.WriteLine("打包中...");
-            var packageFullName = await file.PackAsync();
-            Console.WriteLine("打包成功, 路径: " + packageFullName);
-
-            await SiotNormalizer.DeNormalizeAsync(normalizerInfo);
+            try
+            {
+                var package = await packageBuilder.BuildAsync();
+                var file = new PackagePacker(package);
+                Console.WriteLine("打包中...");
+                var packageFullName = await file.PackAsync();
+                Console.WriteLine("打包成功, 路径: " + packageFullName);
+            }
+            finally
+            {
+                await SiotNormalizer.DeNormalizeAsync(normalizerInfo);
+            }
         }
         catch (Exception ex)
         {

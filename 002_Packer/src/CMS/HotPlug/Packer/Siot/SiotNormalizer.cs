@@ -120,6 +120,11 @@ public class SiotNormalizer
                 {
                     throw new Exception($"siot包配置文件[{infoFileEntry.Name}]节点'{siotProfile.Siot.ZipPluginInfo.PluginTypeNode}'值为空");
                 }
+                var workDirPath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(Options.DirectoryPath));
+                if (Path.GetDirectoryName(Path.GetFullPath(Path.Combine(workDirPath, siotHotPlugId))) != workDirPath)
+                {
+                    throw new Exception($"siot包配置文件[{infoFileEntry.Name}]节点'{siotProfile.Siot.ZipPluginInfo.PluginNameNode}'值无效");
+                }
                 var protocolFileName = siotHotPlugId + ".json";
                 var protocolEntry = archive.GetEntry(protocolFileName);
                 if (protocolEntry == null)
@@ -145,7 +150,11 @@ public class SiotNormalizer
                 }
                 foreach (var entry in archive.Entries.Where(o => !string.IsNullOrWhiteSpace(o.Name)))
                 {
-                    var entryFilePath = Path.Combine(siotPluginDirPath, entry.FullName);
+                    var entryFilePath = Path.GetFullPath(Path.Combine(siotPluginDirPath, entry.FullName));
+                    if (!entryFilePath.StartsWith(Path.TrimEndingDirectorySeparator(Path.GetFullPath(siotPluginDirPath)) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                    {
+                        throw new Exception("siot包文件[" + entry.FullName + "]路径无效");
+                    }
                     var entryDirName = Path.GetDirectoryName(entryFilePath);
                     if (!string.IsNullOrWhiteSpace(entryDirName) && !Directory.Exists(entryDirName))
                     {
