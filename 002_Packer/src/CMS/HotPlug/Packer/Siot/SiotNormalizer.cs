@@ -148,10 +148,11 @@ public class SiotNormalizer
                 {
                     Directory.CreateDirectory(siotPluginDirPath);
                 }
+                var siotPluginDirPrefix = Path.TrimEndingDirectorySeparator(Path.GetFullPath(siotPluginDirPath)) + Path.DirectorySeparatorChar;
                 foreach (var entry in archive.Entries.Where(o => !string.IsNullOrWhiteSpace(o.Name)))
                 {
                     var entryFilePath = Path.GetFullPath(Path.Combine(siotPluginDirPath, entry.FullName));
-                    if (!entryFilePath.StartsWith(Path.TrimEndingDirectorySeparator(Path.GetFullPath(siotPluginDirPath)) + Path.DirectorySeparatorChar, StringComparison.Ordinal))
+                    if (!entryFilePath.StartsWith(siotPluginDirPrefix, StringComparison.Ordinal))
                     {
                         throw new Exception("siot包文件[" + entry.FullName + "]路径无效");
                     }
