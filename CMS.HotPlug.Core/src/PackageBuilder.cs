@@ -30,12 +30,12 @@ namespace CMS.HotPlug.Core
         /// <summary>
         /// 阻止注册文件名后缀
         /// </summary>
-        public const string BLOCK_SUFFIX = $".cmsblock";
+        public const string BLOCK_SUFFIX = ".cmsblock";
 
         /// <summary>
         /// 无效注册文件名后缀
         /// </summary>
-        public const string INVALID_SUFFIX = $".cmsinvalid";
+        public const string INVALID_SUFFIX = ".cmsinvalid";
 
         /// <summary>
         /// 写入 JSON 文件的配置
@@ -148,7 +148,7 @@ namespace CMS.HotPlug.Core
                             HotPlugName= string.Empty
                         }
                     } : Enumerable.Empty<DependencyInfo>()
-                }); ;
+                });
             }
 
             // With no subfolders, a single placeholder entry is written so the file still shows
@@ -170,7 +170,7 @@ namespace CMS.HotPlug.Core
                             HotPlugName= string.Empty
                         }
                     }
-                }); ;
+                });
             }
 
             if (withSiot)
@@ -197,14 +197,10 @@ namespace CMS.HotPlug.Core
                         SiotRefPath = Path.Combine("ref-bin","siot"),
                         SiotZipRefPath = Path.Combine("ref-bin", "siot", "plugin_zip"),
                     }
-                }; ;
+                };
                 // Writes non-ASCII text unescaped and indented, so Chinese placeholders stay
                 // readable when edited by hand.
-                var bytes = JsonSerializer.SerializeToUtf8Bytes(profile, new JsonSerializerOptions
-                {
-                    Encoder = JavaScriptEncoder.Create(UnicodeRanges.All),
-                    WriteIndented = true
-                });
+                var bytes = JsonSerializer.SerializeToUtf8Bytes(profile, writtenJsonSerializerOptions);
 
                 await File.WriteAllBytesAsync(profilePath, bytes);
 
@@ -215,12 +211,8 @@ namespace CMS.HotPlug.Core
                 var profile = new Profile
                 {
                     HotPlugs = hotPlugInfos.ToArray()
-                }; ;
-                var bytes = JsonSerializer.SerializeToUtf8Bytes(profile, new JsonSerializerOptions
-                {
-                    Encoder = JavaScriptEncoder.Create(UnicodeRanges.All),
-                    WriteIndented = true
-                });
+                };
+                var bytes = JsonSerializer.SerializeToUtf8Bytes(profile, writtenJsonSerializerOptions);
 
                 await File.WriteAllBytesAsync(profilePath, bytes);
 
