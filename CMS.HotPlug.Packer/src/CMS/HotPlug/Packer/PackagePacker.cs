@@ -60,7 +60,7 @@ internal class PackagePacker
             {
                 throw new Exception("有效插件数为0, 请检查是否存在待打包插件, 插件内需包含资源文件");
             }
-            var profileJsonEntry = archive.CreateEntry("hotplugsprofile.json");
+            var profileJsonEntry = archive.CreateEntry(Core.PackageBuilder.PROFILE_NAME);
             using (var writer = new StreamWriter(profileJsonEntry.Open()))
             {
                 var profile = new Core.Models.Profile()

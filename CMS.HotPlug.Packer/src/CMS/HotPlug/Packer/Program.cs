@@ -17,12 +17,12 @@ class Program
     /// <exception cref="Exception">异常</exception>
     private static async Task Main(string[] args)
     {
-        var packageBuilder = new DirectoryPackageBuilder((Action<Core.PackageBuilderOptions>)(options =>
+        var packageBuilder = new DirectoryPackageBuilder(options =>
         {
             options.PackageType = Core.Enum.PackageType.Uplift;
             options.DirectoryPath = Directory.GetCurrentDirectory();
-        }));
-        var profileFullName = Path.Combine(Directory.GetCurrentDirectory(), "hotplugsprofile.json");
+        });
+        var profileFullName = Path.Combine(Directory.GetCurrentDirectory(), PackageBuilder.PROFILE_NAME);
         if (!File.Exists(profileFullName))
         {
             Console.WriteLine("配置文件不存在, 是否生成一个初始配置文件?(y/y --siot/n)");
@@ -54,9 +54,9 @@ class Program
             try
             {
                 var package = await packageBuilder.BuildAsync();
-                var file = new PackagePacker(package);
+                var packer = new PackagePacker(package);
                 Console.WriteLine("打包中...");
-                var packageFullName = await file.PackAsync();
+                var packageFullName = await packer.PackAsync();
                 Console.WriteLine("打包成功, 路径: " + packageFullName);
             }
             finally
