@@ -2,6 +2,8 @@ using System.IO.Compression;
 using System.Text;
 using System.Text.Json;
 using CMS.HotPlug.Core;
+using CMS.HotPlug.Core.Models;
+using CMS.HotPlug.Core.Models.Siot;
 
 namespace CMS.HotPlug.Packer.Siot;
 
@@ -25,13 +27,13 @@ public class SiotNormalizer
         {
             throw new Exception("未配置目录路径");
         }
-        var profileFullName = Path.Combine(Options.DirectoryPath, "hotplugsprofile.json");
+        var profileFullName = Path.Combine(Options.DirectoryPath, PackageBuilder.PROFILE_NAME);
         if (!File.Exists(profileFullName))
         {
             throw new Exception("配置文件不存在: " + profileFullName);
         }
         var contentOfProfile = await File.ReadAllTextAsync(profileFullName);
-        var siotProfile = JsonSerializer.Deserialize<CMS.HotPlug.Core.Models.Siot.SiotProfile>(contentOfProfile);
+        var siotProfile = JsonSerializer.Deserialize<SiotProfile>(contentOfProfile);
         if (siotProfile == null)
         {
             throw new Exception("配置文件内容无效");
@@ -41,7 +43,7 @@ public class SiotNormalizer
             return null;
         }
         var createdPaths = new HashSet<string>();
-        var prevSiotProfile = JsonSerializer.Deserialize<CMS.HotPlug.Core.Models.Siot.SiotProfile>(contentOfProfile);
+        var prevSiotProfile = JsonSerializer.Deserialize<SiotProfile>(contentOfProfile);
         var nodeOfSiotInfo = "Siot:ZipPluginInfo";
         if (siotProfile.Siot.ZipPluginInfo == null)
         {
@@ -69,7 +71,7 @@ public class SiotNormalizer
         }
         var infoFileMatcher = new Microsoft.Extensions.FileSystemGlobbing.Matcher(StringComparison.OrdinalIgnoreCase);
         infoFileMatcher.AddInclude(siotProfile.Siot.ZipPluginInfo.InfoFileName);
-        var siotHotPlugInfos = new List<HotPlug.Core.Models.HotPlugInfo>();
+        var siotHotPlugInfos = new List<HotPlugInfo>();
         foreach (var item in siotProfile.Siot.ZipPackages)
         {
             if (!File.Exists(item))
@@ -88,7 +90,7 @@ public class SiotNormalizer
                 }
                 using (var stream = infoFileEntry.Open())
                 {
-                    using (JsonDocument jsonDocument = await JsonDocument.ParseAsync(stream, default, default))
+                    using (JsonDocument jsonDocument = await JsonDocument.ParseAsync(stream))
                     {
                         var root = jsonDocument.RootElement;
                         if (!root.TryGetProperty(siotProfile.Siot.ZipPluginInfo.PluginNameNode, out var valueOfName))
@@ -170,20 +172,20 @@ public class SiotNormalizer
             {
                 Directory.CreateDirectory(siotZipPath);
             }
-            System.IO.File.Copy(item, siotZipFullName);
-            siotHotPlugInfos.Add(new HotPlug.Core.Models.HotPlugInfo()
+            File.Copy(item, siotZipFullName);
+            siotHotPlugInfos.Add(new HotPlugInfo()
             {
                 HotPlugId = siotHotPlugId,
                 HotPlugName = siotHotPlugId,
                 Version = siotHotPlugVersion,
                 Category = siotHotPlugCategory,
                 Description = string.Empty,
-                Dependencies = Enumerable.Empty<Core.Models.DependencyInfo>()
+                Dependencies = Enumerable.Empty<DependencyInfo>()
             });
         }
         if (siotHotPlugInfos.Any())
         {
-            var plugins = siotProfile.HotPlugs?.ToList() ?? new List<Core.Models.HotPlugInfo>();
+            var plugins = siotProfile.HotPlugs?.ToList() ?? new List<HotPlugInfo>();
             foreach (var siotHotPlugInfo in siotHotPlugInfos)
             {
                 var prevHotPlugInfo = plugins.FirstOrDefault(o => o.HotPlugId == siotHotPlugInfo.HotPlugId);
@@ -194,11 +196,7 @@ public class SiotNormalizer
                 plugins.Add(siotHotPlugInfo);
             }
             siotProfile.HotPlugs = plugins.ToArray();
-            var newProfileContent = JsonSerializer.SerializeToUtf8Bytes(siotProfile, new JsonSerializerOptions()
-            {
-                Encoder = System.Text.Encodings.Web.JavaScriptEncoder.Create(System.Text.Unicode.UnicodeRanges.All),
-                WriteIndented = true,
-            });
+            var newProfileContent = JsonSerializer.SerializeToUtf8Bytes(siotProfile, PackageBuilder.writtenJsonSerializerOptions);
             await File.WriteAllBytesAsync(profileFullName, newProfileContent);
             return new NormalizerInfo(createdPaths, prevSiotProfile, profileFullName);
         }
@@ -222,11 +220,7 @@ public class SiotNormalizer
         }
         if (normalizerInfo.PrevSiotProfile != null && !string.IsNullOrWhiteSpace(normalizerInfo.profileFullName) && File.Exists(normalizerInfo.profileFullName))
         {
-            var prevContent = JsonSerializer.SerializeToUtf8Bytes(normalizerInfo.PrevSiotProfile, new JsonSerializerOptions()
-            {
-                Encoder = System.Text.Encodings.Web.JavaScriptEncoder.Create(System.Text.Unicode.UnicodeRanges.All),
-                WriteIndented = true,
-            });
+            var prevContent = JsonSerializer.SerializeToUtf8Bytes(normalizerInfo.PrevSiotProfile, PackageBuilder.writtenJsonSerializerOptions);
             await File.WriteAllBytesAsync(normalizerInfo.profileFullName, prevContent);
         }
     }
@@ -237,5 +231,5 @@ public class SiotNormalizer
     /// <param name="CreatedPaths">创建的路径集合</param>
     /// <param name="PrevSiotProfile">原配置文件数据</param>
     /// <param name="profileFullName">配置文件全名</param>
-    public record NormalizerInfo(HashSet<string> CreatedPaths, HotPlug.Core.Models.Siot.SiotProfile? PrevSiotProfile, string profileFullName);
+    public record NormalizerInfo(HashSet<string> CreatedPaths, SiotProfile? PrevSiotProfile, string profileFullName);
 }
