@@ -72,6 +72,7 @@ public class SiotNormalizer
         var infoFileMatcher = new Microsoft.Extensions.FileSystemGlobbing.Matcher(StringComparison.OrdinalIgnoreCase);
         infoFileMatcher.AddInclude(siotProfile.Siot.ZipPluginInfo.InfoFileName);
         var siotHotPlugInfos = new List<HotPlugInfo>();
+        var workDirPath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(Options.DirectoryPath));
         foreach (var item in siotProfile.Siot.ZipPackages)
         {
             if (!File.Exists(item))
@@ -122,7 +123,6 @@ public class SiotNormalizer
                 {
                     throw new Exception($"siot包配置文件[{infoFileEntry.Name}]节点'{siotProfile.Siot.ZipPluginInfo.PluginTypeNode}'值为空");
                 }
-                var workDirPath = Path.TrimEndingDirectorySeparator(Path.GetFullPath(Options.DirectoryPath));
                 if (Path.GetDirectoryName(Path.GetFullPath(Path.Combine(workDirPath, siotHotPlugId))) != workDirPath)
                 {
                     throw new Exception($"siot包配置文件[{infoFileEntry.Name}]节点'{siotProfile.Siot.ZipPluginInfo.PluginNameNode}'值无效");
